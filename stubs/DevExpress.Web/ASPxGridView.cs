@@ -40,7 +40,7 @@ namespace DevExpress.Web.Data
 
 namespace DevExpress.Web.ASPxGridView
 {
-    public enum GridViewRowType { Data, Detail }
+    public enum GridViewRowType { Data }
 
     public class GridViewColumn
     {
@@ -167,11 +167,7 @@ namespace DevExpress.Web.ASPxGridView
 
         public bool IsNewRowEditing { get { return (string)ViewState["Mode"] == "New"; } }
 
-        public int FocusedRowIndex
-        {
-            get { return (int?)ViewState["FocusedRowIndex"] ?? -1; }
-            set { ViewState["FocusedRowIndex"] = value; }
-        }
+        public int FocusedRowIndex { get; set; } = -1;
 
         protected override HtmlTextWriterTag TagKey { get { return HtmlTextWriterTag.Div; } }
 
@@ -193,7 +189,7 @@ namespace DevExpress.Web.ASPxGridView
 
         public object GetRowValues(int visibleIndex, string fieldName)
         {
-            return visibleIndex >= 0 && visibleIndex < Rows.Count ? Rows[visibleIndex][fieldName] : null;
+            return Rows[visibleIndex][fieldName];
         }
 
         public Control FindRowCellTemplateControl(int visibleIndex, GridViewDataColumn column, string id)
@@ -236,13 +232,11 @@ namespace DevExpress.Web.ASPxGridView
             {
                 DefaultBoolean visible = column.EditFormSettings.Visible;
                 if (visible == DefaultBoolean.False || visible == DefaultBoolean.Default && !column.Visible) continue;
-                Control editor;
+                Control editor = new ASPxTextBox();
                 if (column.EditItemTemplate != null)
                     column.EditItemTemplate.InstantiateIn(editor = new GridViewTemplateContainer());
-                else if (CellEditorInitialize != null)
-                    CellEditorInitialize(this, new ASPxGridViewEditorEventArgs { Column = column, Editor = (ASPxTextBox)(editor = new ASPxTextBox()) });
                 else
-                    editor = new ASPxTextBox();
+                    CellEditorInitialize?.Invoke(this, new ASPxGridViewEditorEventArgs { Column = column, Editor = (ASPxTextBox)editor });
                 editor.ID = "E" + Columns.IndexOf(column);
                 edit.Controls.Add(editor);
             }
@@ -297,7 +291,7 @@ namespace DevExpress.Web.ASPxGridView
         void Update()
         {
             ASPxDataValidationEventArgs validation = new ASPxDataValidationEventArgs { NewValues = EditValues() };
-            if (RowValidating != null) RowValidating(this, validation);
+            RowValidating?.Invoke(this, validation);
             if (validation.Errors.Count > 0 || !string.IsNullOrEmpty(validation.RowError))
             {
                 errors = validation.Errors;
@@ -308,13 +302,13 @@ namespace DevExpress.Web.ASPxGridView
             if (IsNewRowEditing)
             {
                 ASPxDataInsertingEventArgs inserting = new ASPxDataInsertingEventArgs { NewValues = validation.NewValues };
-                if (RowInserting != null) RowInserting(this, inserting);
+                RowInserting?.Invoke(this, inserting);
                 View.Insert(inserting.NewValues, rethrow);
             }
             else
             {
                 ASPxDataUpdatingEventArgs updating = new ASPxDataUpdatingEventArgs { NewValues = validation.NewValues };
-                if (RowUpdating != null) RowUpdating(this, updating);
+                RowUpdating?.Invoke(this, updating);
                 View.Update(new OrderedDictionary { { KeyFieldName, ViewState["Key"] } }, updating.NewValues, null, rethrow);
             }
             CloseEditForm();
@@ -323,7 +317,7 @@ namespace DevExpress.Web.ASPxGridView
         ASPxGridViewHeaderFilterEventArgs FillHeaderFilter(GridViewDataColumn column)
         {
             ASPxGridViewHeaderFilterEventArgs fill = new ASPxGridViewHeaderFilterEventArgs { Column = column };
-            if (HeaderFilterFillItems != null) HeaderFilterFillItems(this, fill);
+            HeaderFilterFillItems?.Invoke(this, fill);
             return fill;
         }
 
@@ -339,11 +333,11 @@ namespace DevExpress.Web.ASPxGridView
                     CreateEditForm();
                     ASPxDataInitNewRowEventArgs init = new ASPxDataInitNewRowEventArgs();
                     BindEditForm(NewRow(init.NewValues));
-                    if (InitNewRow != null) InitNewRow(this, init);
+                    InitNewRow?.Invoke(this, init);
                     BindEditForm(NewRow(init.NewValues));
                     break;
                 case "Edit":
-                    if (StartRowEditing != null) StartRowEditing(this, new ASPxStartRowEditingEventArgs());
+                    StartRowEditing?.Invoke(this, new ASPxStartRowEditingEventArgs());
                     ViewState["Mode"] = "Edit";
                     ViewState["Key"] = Rows[index][KeyFieldName];
                     FocusedRowIndex = index;
@@ -362,8 +356,7 @@ namespace DevExpress.Web.ASPxGridView
                     DetailRowTemplate.InstantiateIn(detail);
                     Controls.Add(detail);
                     detail.DataBind();
-                    if (DetailRowExpandedChanged != null)
-                        DetailRowExpandedChanged(this, new ASPxGridViewDetailRowEventArgs { VisibleIndex = index });
+                    DetailRowExpandedChanged?.Invoke(this, new ASPxGridViewDetailRowEventArgs { VisibleIndex = index });
                     break;
                 case "Filter":
                     int chosen;
@@ -425,11 +418,10 @@ namespace DevExpress.Web.ASPxGridView
                         container.DataBind();
                     }
                 }
-                if (HtmlRowCreated != null) HtmlRowCreated(this, new ASPxGridViewTableRowEventArgs { RowType = GridViewRowType.Data, Row = row });
+                HtmlRowCreated?.Invoke(this, new ASPxGridViewTableRowEventArgs { RowType = GridViewRowType.Data, Row = row });
                 foreach (GridViewDataColumn column in columns)
-                    if (HtmlDataCellPrepared != null)
-                        HtmlDataCellPrepared(this, new ASPxGridViewTableDataCellEventArgs { DataColumn = column, VisibleIndex = i, CellValue = Rows[i][column.FieldName] });
-                if (CommandButtonInitialize != null) CommandButtonInitialize(this, new ASPxGridViewCommandButtonEventArgs());
+                    HtmlDataCellPrepared?.Invoke(this, new ASPxGridViewTableDataCellEventArgs { DataColumn = column, VisibleIndex = i, CellValue = Rows[i][column.FieldName] });
+                CommandButtonInitialize?.Invoke(this, new ASPxGridViewCommandButtonEventArgs());
                 if (expanded)
                 {
                     TableCell cell = new TableCell { ColumnSpan = columns.Count + 1 };
