@@ -285,7 +285,6 @@ namespace DevExpress.Web.ASPxGridView
         {
             ViewState["Mode"] = null;
             edit.Controls.Clear();
-            rows = null;
         }
 
         void Update()
@@ -363,7 +362,6 @@ namespace DevExpress.Web.ASPxGridView
                     GridViewDataColumn column = (GridViewDataColumn)Columns[args[1]];
                     ViewState["Filter" + args[1]] = int.TryParse(args[2], out chosen) ? FillHeaderFilter(column).Values[chosen].Value : null;
                     ViewState["Chosen" + args[1]] = args[2];
-                    rows = null;
                     break;
             }
         }
