@@ -109,6 +109,12 @@ public class PostDocTests
         Assert.Contains("value=\"a.txt\" name=\"ASPxGridView1$E8$tbFILES1\"", browser.Html);
         browser.PostBack("Update", new() { [Days] = "9" });
         Assert.Equal($"{Day(0)}|{Day(9)}|a.txt", Saved(subject, "concat_ws('|', BEG_DATE, END_DATE, FILES::json->>'tbFILES1')"));
+        // A head-office user without an HQ store sees every store's posts; the store box keeps the edited row's store.
+        Browser.Sql("insert into dbo.SYS_USERDAT values ('all', '林總管', null, null) on conflict do nothing; insert into dbo.SYS_USERMENU values ('all', 'HQ_PostDoc') on conflict do nothing");
+        Browser all = new Browser("all");
+        all.Get("hq_postdoc.aspx?Sel=HQ_PostDoc");
+        all.PostBack("Edit|" + all.Row("冷氣保養"));
+        Assert.Contains("<option selected=\"selected\" value=\"S001\">", all.Html);
     }
 
     [Fact]
@@ -158,6 +164,8 @@ public class PostDocTests
         browser.PostBack("Expand|" + browser.Row(subject));
         string link = Regex.Match(browser.Html, "href=\"(/DOC/[^\"]*)\"").Groups[1].Value;
         Assert.Equal("attachment", new HttpClient().GetStringAsync("http://127.0.0.1:8080" + link).Result);
+        browser.Submit(new() { ["btnFileUpload"] = "上傳" }, file);
+        Assert.Matches($"value=\"\\w+_{file}\" name=\"ASPxTextBox1\"", browser.Html);
         browser.Submit(new() { ["btnFileUpload"] = "上傳" });
         Assert.Contains("alert('請先讀取檔案。')", browser.Html);
     }

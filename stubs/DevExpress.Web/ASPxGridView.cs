@@ -169,6 +169,8 @@ namespace DevExpress.Web.ASPxGridView
 
         public int FocusedRowIndex { get; set; } = -1;
 
+        public int EditingRowVisibleIndex { get { return (string)ViewState["Mode"] == "Edit" ? (int)ViewState["EditingRow"] : -1; } }
+
         protected override HtmlTextWriterTag TagKey { get { return HtmlTextWriterTag.Div; } }
 
         DataSourceView View { get { return ((IDataSource)NamingContainer.FindControl(DataSourceID)).GetView(""); } }
@@ -340,6 +342,7 @@ namespace DevExpress.Web.ASPxGridView
                     ViewState["Mode"] = "Edit";
                     ViewState["Key"] = Rows[index][KeyFieldName];
                     FocusedRowIndex = index;
+                    ViewState["EditingRow"] = index;
                     CreateEditForm();
                     BindEditForm(Rows[index]);
                     break;

@@ -455,7 +455,7 @@ public partial class HQ_PostDoc : System.Web.UI.Page
                 labNO_STORE.Text = rPOS_NM_STORE.NM_STORE;
 
                 ASPxComboBox cbxNO_STORE = FindControl<ASPxComboBox>(gv, "cbNO_STORE");
-                if (cbxNO_STORE != null)
+                if (cbxNO_STORE != null && e.VisibleIndex == gv.EditingRowVisibleIndex)
                 {
                     if (cbxNO_STORE.Items.Count == 1)
                     {
@@ -697,10 +697,12 @@ public partial class HQ_PostDoc : System.Web.UI.Page
             string SavePath = FilePath;
             string Filename = string.Empty;
             if (browserName.Equals("Firefox") || browserName.Equals("Chrome"))
-                Filename = FileUpload1.PostedFile.FileName;
+                Filename = System.IO.Path.GetFileName(FileUpload1.PostedFile.FileName);
             else
                 Filename = FileUpload1.FileName;
 
+            if (System.IO.File.Exists(SavePath + Filename))
+                Filename = Guid.NewGuid().ToString("N") + "_" + Filename;
             FileUpload1.SaveAs(SavePath + Filename);
 
             ASPxTextBox tbFileName = FindControl<ASPxTextBox>(Popup, "ASPxTextBox1");
