@@ -309,11 +309,11 @@ public partial class HQ_PostDoc : System.Web.UI.Page
         if (gv != null)
         {
             gv.FocusedRowIndex = e.VisibleIndex;
-            string r__DESCRIPTIONHTML_Text = gv.GetRowValues(gv.FocusedRowIndex, "DESCRIPTIONHTML").ToString();
-            ASPxMemo ctl__DESCRIPTIONHTML = FindControl<ASPxMemo>(gv, "ASPxMemo2");
-            if (ctl__DESCRIPTIONHTML != null)
+            string rDESCRIPTIONHTML = gv.GetRowValues(gv.FocusedRowIndex, "DESCRIPTIONHTML").ToString();
+            ASPxMemo ctlDESCRIPTIONHTML = FindControl<ASPxMemo>(gv, "ASPxMemo2");
+            if (ctlDESCRIPTIONHTML != null)
             {
-                ctl__DESCRIPTIONHTML.Text = r__DESCRIPTIONHTML_Text.ToString();
+                ctlDESCRIPTIONHTML.Text = rDESCRIPTIONHTML.ToString();
             }
 
 
