@@ -118,12 +118,12 @@ public partial class HQ_PostDoc : System.Web.UI.Page
                     try
                     {
                         JObject json = JObject.Parse(fvFILE);
-                        string[] jsonKey = json.Properties().Select(item => item.Name.ToString()).ToArray();
+                        string[] jsonKey = json.Properties().Select(item => item.Name).ToArray();
                         string[] jsonValue = json.Properties().Select(item => item.Value.ToString()).ToArray();
                         for (int i = 0; i < json.Count; i++)
                         {
-                            string jsonKeyValue = jsonKey[i].ToString();
-                            string jsonValueValue = jsonValue[i].ToString().Replace("\"", "");
+                            string jsonKeyValue = jsonKey[i];
+                            string jsonValueValue = jsonValue[i].Replace("\"", "");
                             if (jsonKeyValue.Equals("tbFILES1")) FILES1 = jsonValueValue;
                             if (jsonKeyValue.Equals("tbFILES2")) FILES2 = jsonValueValue;
                             if (jsonKeyValue.Equals("tbFILES3")) FILES3 = jsonValueValue;
@@ -170,8 +170,8 @@ public partial class HQ_PostDoc : System.Web.UI.Page
                 return;
             }
 
-            deBEGDT.Date = DateTime.Now.AddDays((double)-DateTime.Now.Day + 1);
-            deENDDT.Date = DateTime.Now.AddMonths(1).AddDays((double)-DateTime.Now.AddMonths(1).Day);
+            deBEGDT.Date = DateTime.Now.AddDays(-DateTime.Now.Day + 1);
+            deENDDT.Date = DateTime.Now.AddMonths(1).AddDays(-DateTime.Now.AddMonths(1).Day);
         }
 
         #region 傳入查詢參數
@@ -215,7 +215,7 @@ public partial class HQ_PostDoc : System.Web.UI.Page
             e.NewValues["MESGLEVEL"] = cbxMESGLEVEL.SelectedItem.Value.ToString();
         }
 
-        ((ASPxGridView)(sender)).DetailRows.CollapseAllRows();
+        gv.DetailRows.CollapseAllRows();
     }
     protected void ASPxGridView1_RowInserting(object sender, DevExpress.Web.Data.ASPxDataInsertingEventArgs e)
     {
@@ -250,7 +250,7 @@ public partial class HQ_PostDoc : System.Web.UI.Page
             }
             int idx = FILES.LastIndexOf(",");
             FILES = FILES.Remove(idx, 1).Insert(idx, "}");
-            e.NewValues["FILES"] = FILES.ToString();
+            e.NewValues["FILES"] = FILES;
         }
 
         int mesgTime = int.Parse(e.NewValues["MESGTIME"].ToString());
@@ -292,7 +292,7 @@ public partial class HQ_PostDoc : System.Web.UI.Page
             }
             int idx = FILES.LastIndexOf(",");
             FILES = FILES.Remove(idx, 1).Insert(idx, "}");
-            e.NewValues["FILES"] = FILES.ToString();
+            e.NewValues["FILES"] = FILES;
         }
 
         int mesgTime = int.Parse(e.NewValues["MESGTIME"].ToString());
@@ -313,7 +313,7 @@ public partial class HQ_PostDoc : System.Web.UI.Page
             ASPxMemo ctlDESCRIPTIONHTML = FindControl<ASPxMemo>(gv, "ASPxMemo2");
             if (ctlDESCRIPTIONHTML != null)
             {
-                ctlDESCRIPTIONHTML.Text = rDESCRIPTIONHTML.ToString();
+                ctlDESCRIPTIONHTML.Text = rDESCRIPTIONHTML;
             }
 
 
@@ -331,12 +331,12 @@ public partial class HQ_PostDoc : System.Web.UI.Page
                 try
                 {
                     JObject json = JObject.Parse(fvFILES);
-                    string[] jsonKey = json.Properties().Select(item => item.Name.ToString()).ToArray();
+                    string[] jsonKey = json.Properties().Select(item => item.Name).ToArray();
                     string[] jsonValue = json.Properties().Select(item => item.Value.ToString()).ToArray();
                     for (int i = 0; i < json.Count; i++)
                     {
-                        string jsonKeyValue = jsonKey[i].ToString();
-                        string jsonValueValue = jsonValue[i].ToString().Replace("\"", "");
+                        string jsonKeyValue = jsonKey[i];
+                        string jsonValueValue = jsonValue[i].Replace("\"", "");
                         if (jsonKeyValue.Equals("tbFILES1")) FILES1 = jsonValueValue;
                         if (jsonKeyValue.Equals("tbFILES2")) FILES2 = jsonValueValue;
                         if (jsonKeyValue.Equals("tbFILES3")) FILES3 = jsonValueValue;
@@ -516,14 +516,14 @@ public partial class HQ_PostDoc : System.Web.UI.Page
                     try
                     {
                         JObject json = JObject.Parse(fvFILE);
-                        string[] jsonKey = json.Properties().Select(item => item.Name.ToString()).ToArray();
+                        string[] jsonKey = json.Properties().Select(item => item.Name).ToArray();
                         string[] jsonValue = json.Properties().Select(item => item.Value.ToString()).ToArray();
                         if (json.Count > 0)
                         {
                             for (int i = 0; i < json.Count; i++)
                             {
-                                string jsonKeyValue = jsonKey[i].ToString();
-                                string jsonValueValue = jsonValue[i].ToString().Replace("\"", "");
+                                string jsonKeyValue = jsonKey[i];
+                                string jsonValueValue = jsonValue[i].Replace("\"", "");
                                 letTxt += jsonValueValue;
                                 if (jsonValueValue.Length > 0) vCount++;
                             }
@@ -619,7 +619,7 @@ public partial class HQ_PostDoc : System.Web.UI.Page
         GridViewDataColumn colDESCRIPTIONHTML = (GridViewDataColumn)gv.Columns["DESCRIPTIONHTML"];
         colDESCRIPTIONHTML.EditFormSettings.Visible = DefaultBoolean.True;
 
-        ((ASPxGridView)(sender)).DetailRows.CollapseAllRows();
+        gv.DetailRows.CollapseAllRows();
     }
     protected void ASPxGridView1_HeaderFilterFillItems(object sender, ASPxGridViewHeaderFilterEventArgs e)
     {
@@ -690,7 +690,7 @@ public partial class HQ_PostDoc : System.Web.UI.Page
         FileUpload fuPopup = FindControl<FileUpload>(Popup, "FileUpload1");
 
         System.Web.HttpBrowserCapabilities browser = Request.Browser;
-        string browserName = browser.Browser.ToString();
+        string browserName = browser.Browser;
         if (fuPopup.HasFile)
         {
             string FilePath = System.Web.Configuration.WebConfigurationManager.AppSettings["DOCPath2"];
