@@ -194,7 +194,6 @@ public partial class HQ_PostDoc : System.Web.UI.Page
     }
     protected void ASPxGridView1_InitNewRow(object sender, ASPxDataInitNewRowEventArgs e)
     {
-        mainlib.mainfunc mf = new mainlib.mainfunc();
         //> 設定流水號
         ASPxGridView gv = (ASPxGridView)sender;
         if (gv != null)
@@ -255,14 +254,12 @@ public partial class HQ_PostDoc : System.Web.UI.Page
 
         int mesgTime = int.Parse(e.NewValues["MESGTIME"].ToString());
         DateTime fromDate = Convert.ToDateTime(e.NewValues["CREATE_DT"].ToString());
-        DateTime fromDate2 = Convert.ToDateTime(e.NewValues["CREATE_DT"].ToString());           
         DateTime newDate = fromDate.AddDays(mesgTime);
-        e.NewValues["BEG_DATE"] = fromDate2.ToString("yyyyMMdd");
+        e.NewValues["BEG_DATE"] = fromDate.ToString("yyyyMMdd");
         e.NewValues["END_DATE"] = newDate.ToString("yyyyMMdd");
     }
     protected void ASPxGridView1_RowUpdating(object sender, ASPxDataUpdatingEventArgs e)
     {
-        mainlib.mainfunc mf = new mainlib.mainfunc();
         e.NewValues["CREATE_ID"] = Session["LoginUserName"].ToString();
         ASPxGridView gv = sender as ASPxGridView;
         if (gv != null)
@@ -297,14 +294,12 @@ public partial class HQ_PostDoc : System.Web.UI.Page
 
         int mesgTime = int.Parse(e.NewValues["MESGTIME"].ToString());
         DateTime fromDate = Convert.ToDateTime(e.NewValues["CREATE_DT"].ToString());
-        DateTime fromDate2 = Convert.ToDateTime(e.NewValues["CREATE_DT"].ToString());       
         DateTime newDate = fromDate.AddDays(mesgTime);
-        e.NewValues["BEG_DATE"] = fromDate2.ToString("yyyyMMdd");
+        e.NewValues["BEG_DATE"] = fromDate.ToString("yyyyMMdd");
         e.NewValues["END_DATE"] = newDate.ToString("yyyyMMdd");
     }
     protected void ASPxGridView1_DetailRowExpandedChanged(object sender, DevExpress.Web.ASPxGridView.ASPxGridViewDetailRowEventArgs e)
     {
-        mainlib.mainfunc mf = new mainlib.mainfunc();
         ASPxGridView gv = sender as ASPxGridView;
         if (gv != null)
         {
@@ -322,7 +317,6 @@ public partial class HQ_PostDoc : System.Web.UI.Page
             string FILES3 = string.Empty;
             string FILES4 = string.Empty;
             string FILES5 = string.Empty;
-            string rPOSTATUS = string.Empty;
             string fvFILES = string.Empty;
             string rPosPath = WebConfigurationManager.AppSettings["DOCPath21"];
             fvFILES = gv.GetRowValues(gv.FocusedRowIndex, "FILES").ToString();
@@ -364,7 +358,6 @@ public partial class HQ_PostDoc : System.Web.UI.Page
                     string myID = string.Empty;
                     string myName = string.Empty;
                     string myPath = string.Empty;
-                    string myType = string.Empty;
                     switch (i)
                     {
                         case 0:
@@ -681,7 +674,6 @@ public partial class HQ_PostDoc : System.Web.UI.Page
     }
     protected void btnFileUpload_Click(object sender, EventArgs e)
     {
-        mainlib.mainfunc mf = new mainlib.mainfunc();
         ASPxGridView gv = this.FindControl<ASPxGridView>("ASPxGridView1");
         GridViewDataColumn colDESCRIPTIONHTML = (GridViewDataColumn)gv.Columns["DESCRIPTIONHTML"];
         colDESCRIPTIONHTML.EditFormSettings.Visible = DefaultBoolean.True;
@@ -693,8 +685,7 @@ public partial class HQ_PostDoc : System.Web.UI.Page
         string browserName = browser.Browser;
         if (fuPopup.HasFile)
         {
-            string FilePath = System.Web.Configuration.WebConfigurationManager.AppSettings["DOCPath2"];
-            string SavePath = FilePath;
+            string SavePath = System.Web.Configuration.WebConfigurationManager.AppSettings["DOCPath2"];
             string Filename = string.Empty;
             if (browserName.Equals("Firefox") || browserName.Equals("Chrome"))
                 Filename = System.IO.Path.GetFileName(FileUpload1.PostedFile.FileName);
@@ -725,7 +716,6 @@ public partial class HQ_PostDoc : System.Web.UI.Page
     }
     protected void btnQUERY_Click(object sender, EventArgs e)
     {
-        mainlib.mainfunc mf = new mainlib.mainfunc();
         DateTime _BEGDT = Convert.ToDateTime(deBEGDT.Text);
         DateTime _ENDDT = Convert.ToDateTime(deENDDT.Text);
         TimeSpan ts = new TimeSpan(_ENDDT.Ticks - _BEGDT.Ticks);
