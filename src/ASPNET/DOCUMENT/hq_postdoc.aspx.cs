@@ -635,10 +635,10 @@ public partial class HQ_PostDoc : System.Web.UI.Page
                     {
                         tempPOS_NM_STORE.MsgId = "";
                         tempPOS_NM_STORE.NO_STORE = "";
-                        tempPOS_NM_STORE.NM_STORE = mf.ISDBNULLT(String.Format("{0}", myRow[column].ToString()));
+                        tempPOS_NM_STORE.NM_STORE = mf.ISDBNULLT(myRow[column].ToString());
                         tempPOS_NM_STORE.KEY_TEXT = "";
                         tempPOS_NM_STORE = mf.GetPOS_NO_STORE(tempPOS_NM_STORE);
-                        e.AddValue(String.Format("{0}", myRow[column].ToString()), String.Empty, String.Format("[NO_STORE] = '{0}'", (tempPOS_NM_STORE.NO_STORE ?? "").Replace("'", "''")));
+                        e.AddValue(myRow[column].ToString(), String.Empty, String.Format("[NO_STORE] = '{0}'", (tempPOS_NM_STORE.NO_STORE ?? "").Replace("'", "''")));
                     }
                 }
             }
@@ -659,7 +659,7 @@ public partial class HQ_PostDoc : System.Web.UI.Page
                 {
                     foreach (DataColumn column in myDT.Columns)
                     {
-                        e.AddValue(String.Format("{0}", myRow[column].ToString()), String.Empty, String.Format("[CREATE_ID] like '%{0}%'", myRow[column].ToString().Replace("'", "''")));
+                        e.AddValue(myRow[column].ToString(), String.Empty, String.Format("[CREATE_ID] like '%{0}%'", myRow[column].ToString().Replace("'", "''")));
                     }
                 }
             }
@@ -668,8 +668,8 @@ public partial class HQ_PostDoc : System.Web.UI.Page
         if (e.Column.FieldName == "MESGLEVEL")
         {
             e.Values.Clear();
-            e.AddValue(String.Format("{0}", "一般"), String.Empty, String.Format("[MESGLEVEL] = '{0}'", "L"));
-            e.AddValue(String.Format("{0}", "重要"), String.Empty, String.Format("[MESGLEVEL] = '{0}'", "H"));
+            e.AddValue("一般", String.Empty, "[MESGLEVEL] = 'L'");
+            e.AddValue("重要", String.Empty, "[MESGLEVEL] = 'H'");
         }
     }
     protected void btnFileUpload_Click(object sender, EventArgs e)
