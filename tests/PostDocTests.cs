@@ -1,7 +1,7 @@
 using System.Text.RegularExpressions;
 using Xunit;
 
-// One test a job of hq_postdoc.aspx, then the rules they rest on; each drives the page as a signed-in user would.
+// A test for each thing hq_postdoc.aspx does, then the rules those rest on; each drives the page as a signed-in user would.
 public class PostDocTests
 {
     const string Subject = "ASPxGridView1$E4", Days = "ASPxGridView1$E5", Files1 = "ASPxGridView1$E8$tbFILES1";
