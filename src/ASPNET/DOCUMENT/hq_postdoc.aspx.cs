@@ -19,14 +19,6 @@ using System.Web.Configuration;
 public partial class HQ_PostDoc : System.Web.UI.Page
 {
     #region Form Designer
-    new protected System.Web.Profile.DefaultProfile Profile
-    {
-        get { return ((System.Web.Profile.DefaultProfile)(this.Context.Profile)); }
-    }
-    new protected ASP.global_asax ApplicationInstance
-    {
-        get { return ((ASP.global_asax)(this.Context.ApplicationInstance)); }
-    }
     protected DevExpress.Web.ASPxEditors.ASPxDateEdit deBEGDT;
     protected DevExpress.Web.ASPxEditors.ASPxDateEdit deENDDT;
     protected DevExpress.Web.ASPxEditors.ASPxButton btnQUERY;
