@@ -123,7 +123,7 @@ public partial class HQ_PostDoc : System.Web.UI.Page
                             if (jsonKeyValue.Equals("tbFILES5")) FILES5 = jsonValueValue;
                         }
                     }
-                    catch (Exception err)
+                    catch (Exception)
                     {
                         FILES1 = string.Empty;
                         FILES2 = string.Empty;
@@ -330,7 +330,7 @@ public partial class HQ_PostDoc : System.Web.UI.Page
                         if (jsonKeyValue.Equals("tbFILES5")) FILES5 = jsonValueValue;
                     }
                 }
-                catch (Exception err)
+                catch (Exception)
                 {
                     FILES1 = string.Empty;
                     FILES2 = string.Empty;
@@ -514,7 +514,7 @@ public partial class HQ_PostDoc : System.Web.UI.Page
                             }
                         }
                     }
-                    catch (Exception err)
+                    catch (Exception)
                     {
                         letTxt = "";
                     }
